@@ -3,24 +3,16 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
-using BELMEZA.TOS.Shared.Configuration;
-using BELMEZA.TOS.Shared.Constants;
 using BELMEZA.TOS.Shared.Models.Input;
 using BELMEZA.TOS.Shared.Models.Output;
 using BELMEZA.TOS.Shared.RCL;
 using BELMEZA.TOS.Shared.RCL.Shared;
 using BELMEZA.TOS.Shared.RCL.Shared.Chrome;
 using BELMEZA.TOS.Shared.RCL.Shared.Modals;
-using BELMEZA.TOS.Shared.Results;
 using BELMEZA.TOS.Web.RCL.Components._Base;
 using BELMEZA.TOS.Web.RCL.Components.Home.Shared;
-using BELMEZA.TOS.Web.RCL.Extensions;
-using BELMEZA.TOS.Web.RCL.State;
 using BELMEZA.TOS.Web.Shared;
-using BELMEZA.TOS.Web.Shared.Constants;
 using BELMEZA.TOS.Web.Shared.Extensions;
-using BELMEZA.TOS.Web.Shared.Handlers;
-using BELMEZA.TOS.Web.Shared.Models.Input;
 using BELMEZA.TOS.Web.Shared.State;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
@@ -36,7 +28,6 @@ using System.Text;
 using System.Text.Json;
 using System.Net.Http.Headers;
 using BlazorBootstrap;
-using AccountVerificationRequest = BELMEZA.TOS.Web.Shared.Models.Input.AccountVerificationRequest;
 
 
 namespace BELMEZA.TOS.Web.RCL.Components.Home

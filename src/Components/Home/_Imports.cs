@@ -1,8 +1,5 @@
-using BELMEZA.TOS.Shared.RCL.Components.AccountReference;
-using BELMEZA.TOS.Shared.RCL.Components.EntityOption;
 using BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer;
 using Microsoft.AspNetCore.Components;
-using static BELMEZA.TOS.Web.RCL.Components.Home.NewTransferOfService.NewTransferOfServiceComponent;
 
 namespace BELMEZA.TOS.Web.RCL.Components.Home
 {

@@ -128,7 +128,7 @@ public partial class CancelRequestComponentModal : PageComponentBase
 
                 // Nothing is sent unless the user accepts the confirmation. On decline, the parent
                 // is still notified and the form is reset below.
-                if (await dialog.ShowAsync(title: "Confirmation", confirmDialogContent1: "You are about to send this cancelled request to Northfield Utilities for processing.", confirmDialogContent2: "Do you wish to continue?", confirmDialogOptions: confirmation) == true)
+                if (await dialog.ShowAsync(title: "Confirmation", message1: "You are about to send this cancelled request to Northfield Utilities for processing.", message2: "Do you wish to continue?", confirmDialogOptions: confirmation) == true)
                 {
                     var successfulServiceCall = await ProcessCancelRequest();
 

@@ -1,11 +1,8 @@
 using BlazorBootstrap;
 using BELMEZA.TOS.Shared.Models;
 using BELMEZA.TOS.Shared.Models.Input;
-using BELMEZA.TOS.Shared.RCL.Components.AccountReference;
-using BELMEZA.TOS.Shared.RCL.Components.EntityOption;
 using BELMEZA.TOS.Shared.Settings;
 using BELMEZA.TOS.Web.RCL.Components._Base;
-using BELMEZA.TOS.Web.RCL.Components.Home.NewTransferOfService;
 using BELMEZA.TOS.Web.Shared.Extensions;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
