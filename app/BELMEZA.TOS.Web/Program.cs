@@ -1,0 +1,11 @@
+using BELMEZA.TOS.Web;
+using Microsoft.AspNetCore.Components.Web;
+using Microsoft.AspNetCore.Components.WebAssembly.Hosting;
+
+var builder = WebAssemblyHostBuilder.CreateDefault(args);
+builder.RootComponents.Add<App>("#app");
+builder.RootComponents.Add<HeadOutlet>("head::after");
+
+builder.Services.AddTransferOfServicePortal(builder.Configuration);
+
+await builder.Build().RunAsync();
