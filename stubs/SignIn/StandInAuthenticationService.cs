@@ -52,20 +52,12 @@ public class StandInAuthenticationService :
         await _jsRuntime.InvokeVoidAsync("sessionStorage.setItem", SessionStorageKey, _options.Email);
         _signedIn = true;
         NotifyAuthenticationStateChanged(GetAuthenticationStateAsync());
-        return new RemoteAuthenticationResult<RemoteAuthenticationState>
-        {
-            Status = RemoteAuthenticationStatus.Success,
-            State = context.State,
-        };
+        return Succeeded(context);
     }
 
     /// <summary>authentication/login-callback: nothing to complete.</summary>
     public Task<RemoteAuthenticationResult<RemoteAuthenticationState>> CompleteSignInAsync(RemoteAuthenticationContext<RemoteAuthenticationState> context)
-        => Task.FromResult(new RemoteAuthenticationResult<RemoteAuthenticationState>
-        {
-            Status = RemoteAuthenticationStatus.Success,
-            State = context.State,
-        });
+        => Task.FromResult(Succeeded(context));
 
     /// <summary>authentication/logout (after RemoteAuthenticatorView checked the sign-out state): signs out.</summary>
     public async Task<RemoteAuthenticationResult<RemoteAuthenticationState>> SignOutAsync(RemoteAuthenticationContext<RemoteAuthenticationState> context)
@@ -73,20 +65,12 @@ public class StandInAuthenticationService :
         await _jsRuntime.InvokeVoidAsync("sessionStorage.removeItem", SessionStorageKey);
         _signedIn = false;
         NotifyAuthenticationStateChanged(Task.FromResult(Anonymous));
-        return new RemoteAuthenticationResult<RemoteAuthenticationState>
-        {
-            Status = RemoteAuthenticationStatus.Success,
-            State = context.State,
-        };
+        return Succeeded(context);
     }
 
     /// <summary>authentication/logout-callback: nothing to complete.</summary>
     public Task<RemoteAuthenticationResult<RemoteAuthenticationState>> CompleteSignOutAsync(RemoteAuthenticationContext<RemoteAuthenticationState> context)
-        => Task.FromResult(new RemoteAuthenticationResult<RemoteAuthenticationState>
-        {
-            Status = RemoteAuthenticationStatus.Success,
-            State = context.State,
-        });
+        => Task.FromResult(Succeeded(context));
 
     public ValueTask<AccessTokenResult> RequestAccessToken()
         => RequestAccessToken(new AccessTokenRequestOptions());
@@ -120,6 +104,9 @@ public class StandInAuthenticationService :
                 Scopes = options?.Scopes?.ToArray() ?? Array.Empty<string>(),
             });
     }
+
+    private static RemoteAuthenticationResult<RemoteAuthenticationState> Succeeded(RemoteAuthenticationContext<RemoteAuthenticationState> context)
+        => new() { Status = RemoteAuthenticationStatus.Success, State = context.State };
 
     private async ValueTask<bool> IsSignedInAsync()
     {
