@@ -29,6 +29,8 @@ public class FakeWebApi : HttpMessageHandler
 
     protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
     {
+        // Answers later, as a network does: code awaiting a call goes on after the current render.
+        await Task.Yield();
         string route = $"{request.Method} {request.RequestUri!.AbsolutePath.TrimStart('/')}";
         Calls.Add(new Call(request.Method.Method, request.RequestUri.AbsolutePath.TrimStart('/'),
             request.Headers.ToDictionary(h => h.Key, h => string.Join(",", h.Value)),

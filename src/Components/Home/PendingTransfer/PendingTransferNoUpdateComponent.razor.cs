@@ -21,9 +21,9 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
             __builder.OpenComponent<BELMEZA.TOS.Shared.RCL.Shared.Chrome.PageTitleBox>(0);
             __builder.AddAttribute(1, "TitleHeading", "Pending Transfer of Service Information");
             __builder.CloseComponent();
-            // The loading card shows until OnAfterRenderAsync finishes, whether the load succeeded
-            // or failed.
-            if (_isLoading)
+            // The loading card shows until OnAfterRenderAsync finishes; after a failed load _premise
+            // is still null, so the card stays under the error modal.
+            if (_isLoading || _premise == null)
             {
                 __builder.OpenComponent<BELMEZA.TOS.Web.RCL.Components.Home.Shared.LoadingIndicatorCard>(2);
                 __builder.CloseComponent();
@@ -48,9 +48,7 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
                 __builder.OpenElement(18, "tbody");
                 __builder.OpenElement(19, "tr");
                 __builder.OpenElement(20, "td");
-                // _premise is set only by PopulateDataFields after the first render, so this
-                // branch must not render before _isLoading is cleared; if that load fails,
-                // _premise stays null and this line throws.
+                // _premise is set only by PopulateDataFields after the first render.
                 __builder.AddContent(21, _premise.pendingDate);
                 __builder.CloseElement();
                 __builder.AddMarkupContent(22, "\r\n                                    ");
