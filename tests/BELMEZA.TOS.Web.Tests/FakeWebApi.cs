@@ -13,6 +13,8 @@ public class FakeWebApi : HttpMessageHandler
 
     private readonly Dictionary<string, Func<HttpResponseMessage>> _answers = new();
 
+    private readonly List<(string Route, string BodyPart)> _failures = new();
+
     public List<Call> Calls { get; } = new();
 
     public FakeWebApi Answer(string route, object? body, HttpStatusCode status = HttpStatusCode.OK)
@@ -23,6 +25,13 @@ public class FakeWebApi : HttpMessageHandler
 
     public FakeWebApi Fail(string route, string message = "failed") => Answer(route, message, HttpStatusCode.InternalServerError);
 
+    /// <summary>Fails the route's requests whose body holds bodyPart; the others get the route's answer.</summary>
+    public FakeWebApi FailWhen(string route, string bodyPart)
+    {
+        _failures.Add((route, bodyPart));
+        return this;
+    }
+
     public List<string> Routes => Calls.Select(call => $"{call.Method} {call.Path}").ToList();
 
     public Call Last(string route) => Calls.Last(call => $"{call.Method} {call.Path}" == route);
@@ -32,9 +41,13 @@ public class FakeWebApi : HttpMessageHandler
         // Answers later, as a network does: code awaiting a call goes on after the current render.
         await Task.Yield();
         string route = $"{request.Method} {request.RequestUri!.AbsolutePath.TrimStart('/')}";
+        string body = request.Content == null ? "" : await request.Content.ReadAsStringAsync(cancellationToken);
         Calls.Add(new Call(request.Method.Method, request.RequestUri.AbsolutePath.TrimStart('/'),
-            request.Headers.ToDictionary(h => h.Key, h => string.Join(",", h.Value)),
-            request.Content == null ? "" : await request.Content.ReadAsStringAsync(cancellationToken)));
+            request.Headers.ToDictionary(h => h.Key, h => string.Join(",", h.Value)), body));
+        if (_failures.Any(f => f.Route == route && body.Contains(f.BodyPart)))
+        {
+            return new HttpResponseMessage(HttpStatusCode.InternalServerError) { Content = new StringContent("failed") };
+        }
         return _answers.TryGetValue(route, out var answer) ? answer() : new HttpResponseMessage(HttpStatusCode.NotFound) { Content = new StringContent($"no answer for {route}") };
     }
 }

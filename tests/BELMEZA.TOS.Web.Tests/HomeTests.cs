@@ -28,13 +28,13 @@ public class HomeStartUpTests : PortalTest
     }
 
     [Fact]
-    public void Outside_the_application_hours_Home_sends_the_user_to_applicationnotavailable()
+    public async Task Outside_the_application_hours_Home_sends_the_user_to_applicationnotavailable()
     {
         Api.Answer("GET configuration/applicationHours", Array.Empty<ApplicationHour>());
 
-        RenderHome();
+        Render<HomeComponent>();
 
-        Assert.EndsWith("/applicationnotavailable", Nav.Uri);
+        await Eventually(() => Assert.EndsWith("/applicationnotavailable", Nav.Uri));
     }
 }
 

@@ -34,13 +34,27 @@ public class PendingTransferTests : PortalTest
 
         await Eventually(() => Assert.EndsWith("/error", Nav.Uri));
     }
+
+    [Fact]
+    public async Task An_account_without_a_premise_postal_code_still_shows_its_details()
+    {
+        await OpenPendingRow(Pending());
+        var account = Account();
+        account.pendingPremisePostal = null!;
+        Api.Answer("GET tosquery/account3", account);
+
+        var page = RenderLoaded<PendingTransferComponent>();
+
+        Assert.Contains("<td>5 ELM ST DENVER, CO </td>", page.Markup);
+        Assert.EndsWith("/pendingtransfer", Nav.Uri);
+    }
 }
 
 /// <summary>Job 8: updating a pending transfer.</summary>
 public class UpdateTests : PortalTest
 {
     /// <summary>From /pendingtransfer's Update Request: saves the form, gives the e-mail, answers Yes.</summary>
-    private async Task<IRenderedComponent<ModalServiceHost>> SaveUpdate(string? newDate)
+    private async Task<IRenderedComponent<ModalServiceHost>> SaveUpdate(string? newDate, string modalType = "Success")
     {
         await OpenPendingRow(Pending());
         Api.Answer("GET tosquery/account3", Account());
@@ -57,7 +71,7 @@ public class UpdateTests : PortalTest
         await Submit(page.Find("#updateRequestModal form"));
         page.WaitForAssertion(() => Button(page, "Yes"));
         await Click(Button(page, "Yes"));
-        Assert.Equal("Success", Modal(host).GetAttribute("data-modal-type"));
+        Assert.Equal(modalType, Modal(host).GetAttribute("data-modal-type"));
         return host;
     }
 
@@ -81,6 +95,17 @@ public class UpdateTests : PortalTest
         await SaveUpdate(null);
 
         Assert.Empty(Api.Calls);
+    }
+
+    [Fact]
+    public async Task A_failing_add_at_the_new_date_adds_the_old_date_back_and_shows_the_error()
+    {
+        Api.FailWhen("POST premcharupdate", "\"effectiveDate\":\"2026-12-21\"");
+
+        await SaveUpdate("12-21-2026", "Danger");
+
+        Assert.Equal(new[] { "POST audit", "GET tosquery/emailfhd", "POST premcharupdate", "POST premcharupdate", "POST premcharupdate" }, Api.Routes);
+        Assert.Contains("\"transactionType\":\"add\",\"sessionId\":\"" + State.SessionId + "\",\"entityId\":\"2000000009\",\"type\":\"TRANOFSV\",\"effectiveDate\":\"2026-12-18\"", Body("POST premcharupdate", 2));
     }
 }
 

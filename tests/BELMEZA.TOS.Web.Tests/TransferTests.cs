@@ -38,6 +38,29 @@ public class CurrentServiceInformationTests : PortalTest
         Assert.Equal("Danger", Modal(host).GetAttribute("data-modal-type"));
         Assert.DoesNotContain("Continue", page.Markup);
     }
+
+    [Fact]
+    public void Visited_with_no_premise_selected_the_page_keeps_its_loading_card()
+    {
+        var page = Render<CurrentServiceInformationComponent>();
+
+        page.WaitForAssertion(() => Assert.Contains("Loading...", page.Markup));
+    }
+
+    [Fact]
+    public async Task A_failing_account_lookup_on_a_search_result_shows_the_error_modal_and_stays_home()
+    {
+        State.SearchPremiseResults = new() { SearchRow };
+        Api.Fail("GET tosquery/account3");
+        var host = RenderModalHost();
+        var home = RenderHome();
+
+        await Click(home.Find("td.clickable"));
+
+        Assert.Equal("Danger", Modal(host).GetAttribute("data-modal-type"));
+        Assert.Equal("Error two", host.Find(".modal-body").TextContent);
+        Assert.Empty(Nav.History);
+    }
 }
 
 /// <summary>Job 5: the new transfer request.</summary>

@@ -412,11 +412,12 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home
                         await ApplicationStateService.StoreConfigurationValues();
                     }
 
-                    // NavigateTo does not stop this method, so pending requests are still fetched
-                    // after a redirect when the application is outside its hours.
+                    // NavigateTo does not stop this method, so it returns here when the application
+                    // is outside its hours: no pending requests and no privacy statement.
                     if (!Utility.IsApplicationAvailable(ApplicationState.ApplicationHourList))
                     {
                         Navigation.NavigateTo("/applicationnotavailable");
+                        return;
                     }
 
                     ApplicationState.PendingRequests = await GetPendingRequestData();                    
@@ -661,17 +662,25 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home
 
         /// <summary>
         /// Declared async void for use from the row onclick, so exceptions from the account lookup
-        /// are not caught here. Navigation happens only after PopulateDataFields has filled
-        /// _propertyAddress.
+        /// are caught here and shown in the error modal. Navigation happens only after
+        /// PopulateDataFields has filled _propertyAddress.
         /// </summary>
         async void HandleSelectSearchResult(SearchPremiseResult searchPremiseResult)
         {
-            this.ApplicationState.SelectedPremise = await PopulateDataFields(searchPremiseResult);
+            try
+            {
+                this.ApplicationState.SelectedPremise = await PopulateDataFields(searchPremiseResult);
 
-            // This assigns the component's _propertyAddress instance, which PopulateDataFields
-            // mutated in place, not a copy.
-            this.ApplicationState.SelectedPropertyAddress = _propertyAddress;
-            Navigation.NavigateTo($"/currentserviceinformation");
+                // This assigns the component's _propertyAddress instance, which PopulateDataFields
+                // mutated in place, not a copy.
+                this.ApplicationState.SelectedPropertyAddress = _propertyAddress;
+                Navigation.NavigateTo($"/currentserviceinformation");
+            }
+            catch (Exception ex)
+            {
+                Logger.LogError(ex, ex.Message);
+                await this.ModalService.ShowAsync(new ModalOption() { Title = "Error", Message = this.ApplicationState.ErrorConfiguration.Message.Two, Type = ModalType.Danger, Size = ModalSize.Regular });
+            }
         }
 
         void HandleSelectPendingRequest(PendingRequest pendingRequest)
@@ -873,16 +882,16 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home
                 _propertyAddress.city = accountDetail.pendingPersonCity;
                 _propertyAddress.state = accountDetail.pendingPersonState;
                 // A 9-character postal code is split into ZIP+4 form, e.g. "802021234" becomes
-                // "80202-1234". Other lengths are kept as they are. The length test trims the
-                // value but Substring works on the untrimmed string.
-                _propertyAddress.postal = !String.IsNullOrEmpty(accountDetail.pendingPremisePostal) ? accountDetail.pendingPremisePostal.Trim().Length == 9 ? accountDetail.pendingPremisePostal.Substring(0,5) + "-" + accountDetail.pendingPremisePostal.Substring(5, 4) : accountDetail.pendingPremisePostal : accountDetail.pendingPremisePostal;
+                // "80202-1234". Other lengths are kept as they are. Both the length test and the
+                // split work on the trimmed value.
+                _propertyAddress.postal = !String.IsNullOrEmpty(accountDetail.pendingPremisePostal) ? accountDetail.pendingPremisePostal.Trim().Length == 9 ? accountDetail.pendingPremisePostal.Trim().Substring(0,5) + "-" + accountDetail.pendingPremisePostal.Trim().Substring(5, 4) : accountDetail.pendingPremisePostal : accountDetail.pendingPremisePostal;
 
                 _propertyAddress.unit = !String.IsNullOrEmpty(accountDetail.numberUnits) ? accountDetail.numberUnits : string.Empty;
             }
             // This overrides the unit set in either branch above: numberUnits from the account
             // wins, otherwise the search row's unit is used. In the else branch
-            // searchAddressResult is null, so an empty numberUnits there throws.
-            _propertyAddress.unit = !String.IsNullOrEmpty(accountDetail.numberUnits) ? accountDetail.numberUnits : searchAddressResult.unit;
+            // searchAddressResult is null, so the unit set there stays.
+            _propertyAddress.unit = !String.IsNullOrEmpty(accountDetail.numberUnits) ? accountDetail.numberUnits : searchAddressResult?.unit ?? _propertyAddress.unit;
             // The full address always uses "CO" even when the fallback branch took the state from
             // pendingPersonState.
             accountDetail.PremiseFullAddress = $"{_propertyAddress.addressLine1} {_propertyAddress.city}, CO {_propertyAddress.postal}";

@@ -93,15 +93,14 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.CurrentServiceInformation
                 {
                     Logger.LogError(ex, ex.Message);
 
-                    // Navigates away on failure, but the finally block still runs afterwards and
-                    // reads the selected premise.
+                    // Navigates away on failure, but the finally block still runs afterwards.
                     Navigation.NavigateTo("/error", false, false);
                 }
                 finally
                 {
-                    // The premise is assumed loaded by the first render; if it is still null, this
-                    // throws from inside finally.
-                    if (ApplicationState!.SelectedPremise!.Services.Any() == false)
+                    // With no premise selected yet (the page visited directly) no modal is shown,
+                    // and the loading card stays.
+                    if (ApplicationState!.SelectedPremise?.Services.Any() == false)
                     {
                         var option = new ModalOption()
                         {

@@ -64,8 +64,8 @@ public partial class CancelRequestComponentModal : PageComponentBase
     }
 
     /// <summary>
-    /// The EditContext wraps the first model instance only. Once the model is replaced after a
-    /// submit, Validate still checks the old object, not the one the form now binds.
+    /// The EditContext wraps the first model instance; it is created anew whenever the model is
+    /// replaced after a submit, so Validate checks the object the form binds.
     /// </summary>
     protected override void OnInitialized()
     {
@@ -152,7 +152,7 @@ public partial class CancelRequestComponentModal : PageComponentBase
                         {
                             Title = "Error",
                             Message = "Unable to process your request. If you are still having the same issue please call 555.555.0100 during business hours to report.",
-                            Type = ModalType.Success,
+                            Type = ModalType.Danger,
                             Size = ModalSize.Large
                         };
 
@@ -163,6 +163,7 @@ public partial class CancelRequestComponentModal : PageComponentBase
                 await InvokeAsync(() => OnChangedCallback.InvokeAsync(_cancelRequestInput.EmailAddress));
 
                 _cancelRequestInput = new RequestInput();
+                _editContext = new EditContext(_cancelRequestInput);
             }
             else
             {
@@ -260,10 +261,10 @@ public partial class CancelRequestComponentModal : PageComponentBase
             DateTime parsedDate;
             // The pending date is normalised to yyyy-MM-dd, e.g. "3/7/2024" becomes "2024-03-07".
             // An unparseable or empty date skips the delete call but still counts as done, so the
-            // emails go out anyway.
+            // emails go out anyway. A null emailData skips it too, and the check below returns false.
             string formattedEffectiveDate = DateTime.TryParse(premiseData.pendingDate, out parsedDate) ? parsedDate.ToString("yyyy-MM-dd") : string.Empty;
 
-            if (!string.IsNullOrEmpty(formattedEffectiveDate))
+            if (!string.IsNullOrEmpty(formattedEffectiveDate) && emailData != null)
             {
                 // Uses the premise id returned with the email details, not the selected premise's
                 // id.

@@ -87,7 +87,7 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
                     // A 9-character postal code is split into ZIP+4, for example "802021234"
                     // becomes "80202-1234". Other lengths are shown unchanged, and null or empty
                     // becomes an empty cell.
-                    __builder.AddContent(32, !String.IsNullOrEmpty(_premise.pendingPremisePostal) ? _premise.pendingPremisePostal.Trim().Length == 9 ? _premise.pendingPremisePostal.Substring(0, 5) + "-" + _premise.pendingPremisePostal.Substring(5, 4) : _premise.pendingPremisePostal : string.Empty);
+                    __builder.AddContent(32, !String.IsNullOrEmpty(_premise.pendingPremisePostal) ? _premise.pendingPremisePostal.Trim().Length == 9 ? _premise.pendingPremisePostal.Trim().Substring(0, 5) + "-" + _premise.pendingPremisePostal.Trim().Substring(5, 4) : _premise.pendingPremisePostal : string.Empty);
                     __builder.CloseElement();
                 }
                 else
@@ -105,7 +105,7 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
                     __builder.CloseElement();
                     __builder.AddMarkupContent(41, "\r\n                                        ");
                     __builder.OpenElement(42, "td");
-                    __builder.AddContent(43, !String.IsNullOrEmpty(_premise.pendingPersonPostal) ? _premise.pendingPersonPostal.Trim().Length == 9 ? _premise.pendingPersonPostal.Substring(0, 5) + "-" + _premise.pendingPersonPostal.Substring(5, 4) : _premise.pendingPersonPostal : string.Empty);
+                    __builder.AddContent(43, !String.IsNullOrEmpty(_premise.pendingPersonPostal) ? _premise.pendingPersonPostal.Trim().Length == 9 ? _premise.pendingPersonPostal.Trim().Substring(0, 5) + "-" + _premise.pendingPersonPostal.Trim().Substring(5, 4) : _premise.pendingPersonPostal : string.Empty);
                     __builder.CloseElement();
                 }
                 __builder.CloseElement();
@@ -232,14 +232,14 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
             {
                 premiseMail = _premise.pendingPremiseMail;
                 premiseCity = _premise.pendingPremiseCity;
-                premisePostal = !String.IsNullOrEmpty(_premise.pendingPremisePostal) ? _premise.pendingPremisePostal.Trim().Length == 9 ? _premise.pendingPremisePostal.Substring(0, 5) + "-" + _premise.pendingPremisePostal.Substring(5, 4) : _premise.pendingPremisePostal : string.Empty;
+                premisePostal = !String.IsNullOrEmpty(_premise.pendingPremisePostal) ? _premise.pendingPremisePostal.Trim().Length == 9 ? _premise.pendingPremisePostal.Trim().Substring(0, 5) + "-" + _premise.pendingPremisePostal.Trim().Substring(5, 4) : _premise.pendingPremisePostal : string.Empty;
             }
             else
             {
                 premiseMail = _premise.pendingPersonMail;
                 premiseCity = _premise.pendingPersonCity;
                 personState = _premise.pendingPersonState;
-                premisePostal = !String.IsNullOrEmpty(_premise.pendingPersonPostal) ? _premise.pendingPersonPostal.Trim().Length == 9 ? _premise.pendingPersonPostal.Substring(0, 5) + "-" + _premise.pendingPersonPostal.Substring(5, 4) : _premise.pendingPersonPostal : string.Empty;
+                premisePostal = !String.IsNullOrEmpty(_premise.pendingPersonPostal) ? _premise.pendingPersonPostal.Trim().Length == 9 ? _premise.pendingPersonPostal.Trim().Substring(0, 5) + "-" + _premise.pendingPersonPostal.Trim().Substring(5, 4) : _premise.pendingPersonPostal : string.Empty;
             }
 
             // The transfer date prefers the selected request's effectiveDate. If that is null or
@@ -314,9 +314,8 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
 
             _propertyAddress.addressLine1 = _premise.pendingPremiseMail;
             _propertyAddress.city = _premise.pendingPremiseCity;
-            // Unlike the table, there is no null or empty check here before Trim, so this needs a
-            // non-null pendingPremisePostal.
-            _propertyAddress.postal = _premise.pendingPremisePostal.Trim().Length == 9 ? _premise.pendingPremisePostal.Substring(0, 5) + "-" + _premise.pendingPremisePostal.Substring(5, 4) : _premise.pendingPremisePostal;
+            // As in the table, a null or empty pendingPremisePostal is kept as it is.
+            _propertyAddress.postal = !String.IsNullOrEmpty(_premise.pendingPremisePostal) && _premise.pendingPremisePostal.Trim().Length == 9 ? _premise.pendingPremisePostal.Trim().Substring(0, 5) + "-" + _premise.pendingPremisePostal.Trim().Substring(5, 4) : _premise.pendingPremisePostal;
             _propertyAddress.unit = !String.IsNullOrEmpty(_premise.numberUnits) ? _premise.numberUnits : string.Empty;
             // The full address always uses CO as its state.
             _premise.PremiseFullAddress = $"{_propertyAddress.addressLine1} {_propertyAddress.city}, CO {_propertyAddress.postal}";

@@ -30,7 +30,7 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
             }
             else
             {
-                __builder.AddMarkupContent(3, "<div class=\"row\"><div class=\"col\"><div class=\"card\"><div class=\"card-body\"><h4 class=\"header-title\">Account Message</h4>\r\n                    <p class=\"text-muted font-14 mb-3\"></p>\r\n                    <div class=\"alert alert-danger\" role=\"alert\">\r\n                        Transfer is currently pending and will be processed within 2-5 business days of the submittal date, depending on request volume. Changes can be made up to the day prior to the final read date. If further assistance is needed, please contact customer care at <a href=\"\\\">customercare@utility.example</a> or 555-555-0100, Mon – Fri 7:30 a.m. – 5:30 p.m.\r\n                    </div></div></div></div></div>");
+                __builder.AddMarkupContent(3, "<div class=\"row\"><div class=\"col\"><div class=\"card\"><div class=\"card-body\"><h4 class=\"header-title\">Account Message</h4>\r\n                    <p class=\"text-muted font-14 mb-3\"></p>\r\n                    <div class=\"alert alert-danger\" role=\"alert\">\r\n                        Transfer is currently pending and will be processed within 2-5 business days of the submittal date, depending on request volume. Changes can be made up to the day prior to the final read date. If further assistance is needed, please contact customer care at <a href=\"mailto:customercare@utility.example\">customercare@utility.example</a> or 555-555-0100, Mon – Fri 7:30 a.m. – 5:30 p.m.\r\n                    </div></div></div></div></div>");
                 __builder.OpenElement(4, "div");
                 __builder.AddAttribute(5, "class", "row");
                 __builder.OpenElement(6, "div");
@@ -150,9 +150,9 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
             _propertyAddress.addressLine1 = _premise.pendingPremiseMail;
             _propertyAddress.city = _premise.pendingPremiseCity;
             // A postal code that is exactly nine characters after trimming becomes ZIP+4, e.g.
-            // "123456789" becomes "12345-6789". Any other length is kept as it came. The
-            // substrings read the untrimmed value, so surrounding spaces shift the split.
-            _propertyAddress.postal = _premise.pendingPremisePostal.Trim().Length == 9 ? _premise.pendingPremisePostal.Substring(0, 5) + "-" + _premise.pendingPremisePostal.Substring(5, 4) : _premise.pendingPremisePostal;
+            // "123456789" becomes "12345-6789". Any other length, or no postal code, is kept as it
+            // came.
+            _propertyAddress.postal = !string.IsNullOrEmpty(_premise.pendingPremisePostal) && _premise.pendingPremisePostal.Trim().Length == 9 ? _premise.pendingPremisePostal.Trim().Substring(0, 5) + "-" + _premise.pendingPremisePostal.Trim().Substring(5, 4) : _premise.pendingPremisePostal;
             // The unit stays empty when numberUnits is only whitespace; otherwise the untrimmed
             // value is kept.
             _propertyAddress.unit = !string.IsNullOrEmpty(_premise.numberUnits.Trim()) ? _premise.numberUnits : string.Empty;

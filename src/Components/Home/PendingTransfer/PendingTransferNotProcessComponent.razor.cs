@@ -41,7 +41,7 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
             }
             else
             {
-                __builder.AddMarkupContent(3, "<div class=\"row\"><div class=\"col\"><div class=\"card\"><div class=\"card-body\"><h4 class=\"header-title\">Account Message</h4>\r\n                    <p class=\"text-muted font-14 mb-3\"></p>\r\n                    <div class=\"alert alert-danger\" role=\"alert\">\r\n                        Transfer is currently pending and will be processed within 2-5 business days of the submittal date, depending on request volume. Changes can be made up to the day prior to the final read date. If further assistance is needed, please contact customer care at <a href=\"\\\">customercare@utility.example</a> or 555-555-0100, Mon – Fri 7:30 a.m. – 5:30 p.m.\r\n                    </div></div></div></div></div>");
+                __builder.AddMarkupContent(3, "<div class=\"row\"><div class=\"col\"><div class=\"card\"><div class=\"card-body\"><h4 class=\"header-title\">Account Message</h4>\r\n                    <p class=\"text-muted font-14 mb-3\"></p>\r\n                    <div class=\"alert alert-danger\" role=\"alert\">\r\n                        Transfer is currently pending and will be processed within 2-5 business days of the submittal date, depending on request volume. Changes can be made up to the day prior to the final read date. If further assistance is needed, please contact customer care at <a href=\"mailto:customercare@utility.example\">customercare@utility.example</a> or 555-555-0100, Mon – Fri 7:30 a.m. – 5:30 p.m.\r\n                    </div></div></div></div></div>");
                 __builder.OpenComponent<BELMEZA.TOS.Web.RCL.Components.Home.Shared.AccountInformation>(4);
                 __builder.AddAttribute(5, "Premise", RuntimeHelpers.TypeCheck<BELMEZA.TOS.Shared.Models.Input.AccountDetail>(this._premise));
                 __builder.AddAttribute(6, "PropertyAddress", RuntimeHelpers.TypeCheck<BELMEZA.TOS.Shared.Models.Input.PropertyAddress>(this._propertyAddress));
@@ -197,13 +197,13 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
                     _propertyAddress.city = !String.IsNullOrEmpty(_premise.pendingPremiseCity) ? _premise.pendingPremiseCity : city;
                     // A 9-character postal code becomes ZIP+4, for example "802021234" becomes
                     // "80202-1234". An empty one falls back to the request postal as stored.
-                    _propertyAddress.postal = !String.IsNullOrEmpty(_premise.pendingPremisePostal) ? _premise.pendingPremisePostal.Trim().Length == 9 ? _premise.pendingPremisePostal.Substring(0, 5) + "-" + _premise.pendingPremisePostal.Substring(5, 4) : _premise.pendingPremisePostal : postal;
+                    _propertyAddress.postal = !String.IsNullOrEmpty(_premise.pendingPremisePostal) ? _premise.pendingPremisePostal.Trim().Length == 9 ? _premise.pendingPremisePostal.Trim().Substring(0, 5) + "-" + _premise.pendingPremisePostal.Trim().Substring(5, 4) : _premise.pendingPremisePostal : postal;
                 }
                 else
                 {
                     _propertyAddress.addressLine1 = !String.IsNullOrEmpty(_premise.pendingPersonMail) ? _premise.pendingPersonMail : address;
                     _propertyAddress.city = !String.IsNullOrEmpty(_premise.pendingPersonCity) ? _premise.pendingPersonCity : city;
-                    _propertyAddress.postal = !String.IsNullOrEmpty(_premise.pendingPersonPostal) ? _premise.pendingPersonPostal.Trim().Length == 9 ? _premise.pendingPersonPostal.Substring(0, 5) + "-" + _premise.pendingPersonPostal.Substring(5, 4) : _premise.pendingPersonPostal : postal;
+                    _propertyAddress.postal = !String.IsNullOrEmpty(_premise.pendingPersonPostal) ? _premise.pendingPersonPostal.Trim().Length == 9 ? _premise.pendingPersonPostal.Trim().Substring(0, 5) + "-" + _premise.pendingPersonPostal.Trim().Substring(5, 4) : _premise.pendingPersonPostal : postal;
                 }
             }
             else

@@ -397,9 +397,8 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
             _propertyAddress.addressLine1 = _premise.pendingPremiseMail;
             _propertyAddress.city = _premise.pendingPremiseCity;
             // Only a postal value of exactly 9 characters after trimming is split, so "802021234"
-            // shows as "80202-1234". The substrings read the untrimmed value, so any leading space
-            // shifts the split. Other lengths are kept as they are, and a null value throws here.
-            _propertyAddress.postal = _premise.pendingPremisePostal.Trim().Length == 9 ? _premise.pendingPremisePostal.Substring(0, 5) + "-" + _premise.pendingPremisePostal.Substring(5, 4) : _premise.pendingPremisePostal;
+            // shows as "80202-1234". Other lengths, and a null or empty value, are kept as they are.
+            _propertyAddress.postal = !string.IsNullOrEmpty(_premise.pendingPremisePostal) && _premise.pendingPremisePostal.Trim().Length == 9 ? _premise.pendingPremisePostal.Trim().Substring(0, 5) + "-" + _premise.pendingPremisePostal.Trim().Substring(5, 4) : _premise.pendingPremisePostal;
             _propertyAddress.unit = !string.IsNullOrEmpty(_premise.numberUnits) ? _premise.numberUnits : string.Empty;
             // The state in the full address is always written as "CO", whatever the premise data
             // holds.

@@ -237,9 +237,8 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
                 // on every path, including errors.
                 _isUpdating = true;
 
-                // Validates a context created once in OnInitialized around the first input object;
-                // after _updateRequestInput is replaced below, this context no longer tracks the
-                // object the form binds to.
+                // Validates the context around the current input object; it is created anew below
+                // whenever _updateRequestInput is replaced.
                 if (_editContext!.Validate())
                 {
                     if (await dialog!.ShowAsync(title: "Confirmation",
@@ -275,13 +274,11 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
                         }
                         else
                         {
-                            // The failure modal is given the Success type, so it looks the same as
-                            // a success modal.
                             var option = new ModalOption()
                             {
                                 Title = "Error",
                                 Message = "Unable to process your request. If you are still having the same issue please call 555.555.0199 during business hours to report.",
-                                Type = ModalType.Success,
+                                Type = ModalType.Danger,
                                 Size = ModalSize.Regular
                             };
 
@@ -295,6 +292,7 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
 
                     // Clears the entered email for the next use of the modal.
                     _updateRequestInput = new RequestInput();
+                    _editContext = new Microsoft.AspNetCore.Components.Forms.EditContext(_updateRequestInput);
                 }
                 else
                 {
@@ -384,14 +382,13 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
             {
                 var titleCompanyName = ApplicationState.AuthenticationStateData.User.GetTitleCompanyName();
                 // If either date failed to parse, the characteristic update is skipped yet
-                // isSuccessful is still set to true, so the emails still go out.
-                if (!string.IsNullOrEmpty(_oldEffectiveDate) && !string.IsNullOrEmpty(_newEffectiveDate))
+                // isSuccessful is still set to true, so the emails still go out. A null emailData
+                // skips it too, and the null check below then returns false.
+                if (!string.IsNullOrEmpty(_oldEffectiveDate) && !string.IsNullOrEmpty(_newEffectiveDate) && emailData != null)
                 {
                     if (_oldEffectiveDate.CompareTo(_newEffectiveDate) != 0)
                     {
-                        // emailData is dereferenced here before the null check below, so a null
-                        // body from GetEmailData fails at this point.
-                        await ProcessPremiseCharacteristics(titleCompanyName!, emailData!.premiseId, _oldEffectiveDate, _newEffectiveDate);
+                        await ProcessPremiseCharacteristics(titleCompanyName!, emailData.premiseId, _oldEffectiveDate, _newEffectiveDate);
                     }
                     else
                     {
@@ -481,8 +478,8 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
 
         /// <summary>
         /// Moves the transfer characteristic by deleting the entry at the old date and then adding
-        /// one at the new date. If the delete succeeds and the add fails, the premise is left with
-        /// no entry, and the exception carries the response body.
+        /// one at the new date. If the delete succeeds and the add fails, the entry at the old date
+        /// is added back, and the exception carries the response body.
         /// </summary>
         protected async Task ProcessPremiseCharacteristics(string titleCompany, string premiseId, string oldEffectiveDate, string newEffectiveDate)
         {
@@ -522,6 +519,8 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
             if (!apiResponse.IsSuccessStatusCode)
             {
                 var errorResult = await apiResponse.Content.ReadAsStringAsync();
+                postDeleteData.TransactionType = "add";
+                await httpClient.PostAsJsonAsync("premcharupdate", postDeleteData);
                 throw new Exception(errorResult);
             }
         }

@@ -476,12 +476,12 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.ProcessTransfer
             {
                 string titleCompany = ApplicationState.AuthenticationStateData.User.GetTitleCompanyName();
 
-                if (!string.IsNullOrEmpty(effectiveDate))
+                if (!string.IsNullOrEmpty(effectiveDate) && emailData != null)
                 {
-                    await ProcessPremiseCharacteristics(titleCompany, emailData!.premiseId, effectiveDate);
+                    await ProcessPremiseCharacteristics(titleCompany, emailData.premiseId, effectiveDate);
                 }
                 // This is set to true even when the update was skipped for an empty date, so the
-                // emails still go out in that case.
+                // emails still go out in that case. A null emailData is caught by the check below.
                 isPremiseCharacteristicsUpdate = true;
             }
             catch (Exception ex)
