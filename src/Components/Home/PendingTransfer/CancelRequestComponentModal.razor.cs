@@ -124,7 +124,7 @@ public partial class CancelRequestComponentModal : PageComponentBase
             // case the modal just closes and nothing is sent.
             if (_editContext.Validate())
             {
-                var confirmation = new BlazorBootstrap.ConfirmDialogOptions() { Size = DialogSize.Large, IsVerticallyCentered = true };
+                var confirmation = new ConfirmDialogOptions() { Size = DialogSize.Large, IsVerticallyCentered = true };
 
                 // Nothing is sent unless the user accepts the confirmation. On decline, the parent
                 // is still notified and the form is reset below.
@@ -134,7 +134,7 @@ public partial class CancelRequestComponentModal : PageComponentBase
 
                     if (successfulServiceCall)
                     {
-                        var modalSuccessCancelRequestOptionData = new BlazorBootstrap.ModalOption()
+                        var modalSuccessCancelRequestOptionData = new ModalOption()
                         {
                             Title = "Success",
                             Message = "Your request has been sent to Northfield Utilities for processing.",
@@ -148,7 +148,7 @@ public partial class CancelRequestComponentModal : PageComponentBase
                     }
                     else
                     {
-                        var modalErrorCancelRequestOptionData = new BlazorBootstrap.ModalOption()
+                        var modalErrorCancelRequestOptionData = new ModalOption()
                         {
                             Title = "Error",
                             Message = "Unable to process your request. If you are still having the same issue please call 555.555.0100 during business hours to report.",
@@ -176,7 +176,7 @@ public partial class CancelRequestComponentModal : PageComponentBase
             // thrown below. The user sees the configured generic message.
             Logger.LogError(ex, ex.Message);
 
-            var modalErrorOptionData = new BlazorBootstrap.ModalOption()
+            var modalErrorOptionData = new ModalOption()
             {
                 Title = "Error",
                 Message = ApplicationState.ErrorConfiguration.Message.Two,

@@ -3,7 +3,7 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.CompilerServices;
+using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Logging;
 using BELMEZA.TOS.Web.RCL.Components._Base;
 using BELMEZA.TOS.Shared.Models.Input;
@@ -21,7 +21,7 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
     {
 
         private string _confirmEmailAddress;
-        BlazorBootstrap.ConfirmDialog dialog;
+        ConfirmDialog dialog;
         AccountDetail _premise = new AccountDetail();
         PropertyAddress _propertyAddress = new PropertyAddress();
         private CancelRequestComponentModal _cancelRequestModal { get; set; }
@@ -117,7 +117,7 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
                 __builder.OpenElement(49, "button");
                 __builder.AddAttribute(50, "type", "button");
                 __builder.AddAttribute(51, "class", "btn btn-primary");
-                __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(52, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, new Action(HandleUpdateRequestClicked)));
+                __builder.AddAttribute(52, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, HandleUpdateRequestClicked));
                 __builder.AddContent(53, "Update Request");
                 __builder.CloseElement();
                 // While _isCancelling is set, a disabled look-alike button without a click handler
@@ -131,7 +131,7 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
                     __builder.OpenElement(55, "button");
                     __builder.AddAttribute(56, "type", "button");
                     __builder.AddAttribute(57, "class", "btn btn-secondary");
-                    __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(58, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, new Action(HandleCancelRequestClicked)));
+                    __builder.AddAttribute(58, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, HandleCancelRequestClicked));
                     __builder.AddAttribute(59, "style", "margin-left:6px;");
                     __builder.AddContent(60, "Cancel Request");
                     __builder.CloseElement();
@@ -146,15 +146,15 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
                 __builder.CloseElement();
                 __builder.CloseElement();
                 __builder.OpenComponent<BELMEZA.TOS.Web.RCL.Components.Home.Shared.AccountInformation>(61);
-                __builder.AddAttribute(62, "Premise", RuntimeHelpers.TypeCheck<BELMEZA.TOS.Shared.Models.Input.AccountDetail>(this._premise));
-                __builder.AddAttribute(63, "PropertyAddress", RuntimeHelpers.TypeCheck<BELMEZA.TOS.Shared.Models.Input.PropertyAddress>(this._propertyAddress));
+                __builder.AddAttribute(62, "Premise", this._premise);
+                __builder.AddAttribute(63, "PropertyAddress", this._propertyAddress);
                 __builder.CloseComponent();
                 __builder.OpenElement(64, "div");
                 __builder.AddAttribute(65, "class", "mb-3");
                 __builder.OpenElement(66, "button");
                 __builder.AddAttribute(67, "type", "button");
                 __builder.AddAttribute(68, "class", "btn btn-secondary");
-                __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(69, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, new Action(HandleBackClicked)));
+                __builder.AddAttribute(69, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, HandleBackClicked));
                 __builder.AddContent(70, "Back");
                 __builder.CloseElement();
                 __builder.CloseElement();
@@ -162,16 +162,16 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
                 __builder.OpenComponent<ConfirmDialog>(72);
                 // The captured reference is assigned during rendering, so dialog is null until the
                 // first non-loading render.
-                __builder.AddComponentReferenceCapture(73, (__value) => { this.dialog = (BlazorBootstrap.ConfirmDialog)__value; });
+                __builder.AddComponentReferenceCapture(73, value => { this.dialog = (ConfirmDialog)value; });
                 __builder.CloseComponent();
                 __builder.AddMarkupContent(74, "\r\n    ");
                 __builder.OpenComponent<CancelRequestComponentModal>(75);
                 // The modal reports back through OnChangedCallback with an email address, which is
                 // handled by OnModalAfterCancelled.
-                __builder.AddAttribute(76, "OnChangedCallback", RuntimeHelpers.TypeCheck<EventCallback<string>>(EventCallback.Factory.Create<string>(this, new Action<string>(OnModalAfterCancelled))));
+                __builder.AddAttribute(76, "OnChangedCallback", EventCallback.Factory.Create<string>(this, OnModalAfterCancelled));
                 // _cancelRequestModal is only set once this branch has rendered. The cancel
                 // handler relies on that, because the button exists only in the same branch.
-                __builder.AddComponentReferenceCapture(77, (__value) => { this._cancelRequestModal = (BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer.CancelRequestComponentModal)__value; });
+                __builder.AddComponentReferenceCapture(77, value => { this._cancelRequestModal = (CancelRequestComponentModal)value; });
                 __builder.CloseComponent();
             }
         }
@@ -192,7 +192,7 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
                 }
                 catch (Exception ex)
                 {
-                    Logger.LogError(ex, ex.Message, Array.Empty<object>());
+                    Logger.LogError(ex, ex.Message);
                     Navigation.NavigateTo("/error", false);
                 }
                 finally
@@ -276,7 +276,7 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
             }
             catch (Exception ex)
             {
-                Logger.LogError(ex, ex.Message, Array.Empty<object>());
+                Logger.LogError(ex, ex.Message);
                 var options = new ModalOption()
                 {
                     Title = "Error",

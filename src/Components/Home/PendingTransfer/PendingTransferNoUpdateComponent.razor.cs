@@ -5,6 +5,7 @@ using BELMEZA.TOS.Web.RCL.Components.Home.Shared;
 using BELMEZA.TOS.Web.RCL.Components._Base;
 using BELMEZA.TOS.Web.RCL.Services;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Net.Http;
@@ -15,7 +16,7 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
 {
     public class PendingTransferNoUpdateComponent : PageComponentBase
     {
-        private BELMEZA.TOS.Shared.Models.Input.AccountDetail _premise;
+        private AccountDetail _premise;
         protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
         {
             __builder.OpenComponent<BELMEZA.TOS.Shared.RCL.Shared.Chrome.PageTitleBox>(0);
@@ -25,7 +26,7 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
             // is still null, so the card stays under the error modal.
             if (_isLoading || _premise == null)
             {
-                __builder.OpenComponent<BELMEZA.TOS.Web.RCL.Components.Home.Shared.LoadingIndicatorCard>(2);
+                __builder.OpenComponent<LoadingIndicatorCard>(2);
                 __builder.CloseComponent();
             }
             else
@@ -78,19 +79,19 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
                 __builder.CloseElement();
                 __builder.CloseElement();
                 __builder.CloseElement();
-                __builder.OpenComponent<BELMEZA.TOS.Web.RCL.Components.Home.Shared.AccountInformation>(29);
+                __builder.OpenComponent<AccountInformation>(29);
                 // Both parameters are the objects mutated by PopulateDataFields; the property
                 // address is filled from the pending premise fields rather than the account's
                 // current ones.
-                __builder.AddAttribute(30, "Premise", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<BELMEZA.TOS.Shared.Models.Input.AccountDetail>(_premise));
-                __builder.AddAttribute(31, "PropertyAddress", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<BELMEZA.TOS.Shared.Models.Input.PropertyAddress>(_propertyAddress));
+                __builder.AddAttribute(30, "Premise", _premise);
+                __builder.AddAttribute(31, "PropertyAddress", _propertyAddress);
                 __builder.CloseComponent();
                 __builder.OpenElement(32, "div");
                 __builder.AddAttribute(33, "class", "mb-3");
                 __builder.OpenElement(34, "button");
                 __builder.AddAttribute(35, "type", "button");
                 __builder.AddAttribute(36, "class", "btn btn-secondary");
-                __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(37, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, new System.Action(HandleBackClicked)));
+                __builder.AddAttribute(37, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, HandleBackClicked));
                 __builder.AddContent(38, "Back");
                 __builder.CloseElement();
                 __builder.CloseElement();
@@ -101,7 +102,7 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
         /// finally block always clears the loading flag and re-renders, even after an error dialog
         /// is shown.
         /// </summary>
-        protected async override System.Threading.Tasks.Task OnAfterRenderAsync(bool firstRender)
+        protected async override Task OnAfterRenderAsync(bool firstRender)
         {
             if (firstRender)
             {
@@ -138,7 +139,7 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
             Navigation.NavigateTo("/", false, false);
         }
 
-        protected async System.Threading.Tasks.Task PopulateDataFields()
+        protected async Task PopulateDataFields()
         {
             _premise = await GetAccountData();
             // Non-empty amounts are parsed and reformatted as currency in the current culture,
@@ -169,7 +170,7 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
         /// ids travel as request headers, not in the URL. Any non-success status throws with the
         /// response body as the message, which the caller logs and reports.
         /// </summary>
-        protected async Task<BELMEZA.TOS.Shared.Models.Input.AccountDetail> GetAccountData()
+        protected async Task<AccountDetail> GetAccountData()
         {
             var accessType = ApplicationState.SelectedPendingRequest.accountId;
             var accessKey = ApplicationState.SelectedPendingRequest.premiseId;
@@ -182,12 +183,12 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
             message.Headers.Add("sessionId", ApplicationState.SessionId);
 
             var response = await httpClient.SendAsync(message);
-            BELMEZA.TOS.Shared.Models.Input.AccountDetail account = new BELMEZA.TOS.Shared.Models.Input.AccountDetail();
+            AccountDetail account = new AccountDetail();
             if (response.IsSuccessStatusCode)
             {
                 // A JSON body of null would give a null account here, and PopulateDataFields then
                 // throws on first use.
-                account = await response.Content.ReadFromJsonAsync<BELMEZA.TOS.Shared.Models.Input.AccountDetail>();
+                account = await response.Content.ReadFromJsonAsync<AccountDetail>();
             }
             else
             {
@@ -200,6 +201,6 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
         /// Created with the component so its fields can be assigned in PopulateDataFields without a
         /// null check.
         /// </summary>
-        private BELMEZA.TOS.Shared.Models.Input.PropertyAddress _propertyAddress = new BELMEZA.TOS.Shared.Models.Input.PropertyAddress();
+        private PropertyAddress _propertyAddress = new PropertyAddress();
     }
 }

@@ -3,7 +3,7 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.CompilerServices;
+using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Logging;
 using BELMEZA.TOS.Web.RCL.Components._Base;
 using BELMEZA.TOS.Shared.Models.Input;
@@ -43,15 +43,15 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
             {
                 __builder.AddMarkupContent(3, "<div class=\"row\"><div class=\"col\"><div class=\"card\"><div class=\"card-body\"><h4 class=\"header-title\">Account Message</h4>\r\n                    <p class=\"text-muted font-14 mb-3\"></p>\r\n                    <div class=\"alert alert-danger\" role=\"alert\">\r\n                        Transfer is currently pending and will be processed within 2-5 business days of the submittal date, depending on request volume. Changes can be made up to the day prior to the final read date. If further assistance is needed, please contact customer care at <a href=\"mailto:customercare@utility.example\">customercare@utility.example</a> or 555-555-0100, Mon – Fri 7:30 a.m. – 5:30 p.m.\r\n                    </div></div></div></div></div>");
                 __builder.OpenComponent<BELMEZA.TOS.Web.RCL.Components.Home.Shared.AccountInformation>(4);
-                __builder.AddAttribute(5, "Premise", RuntimeHelpers.TypeCheck<BELMEZA.TOS.Shared.Models.Input.AccountDetail>(this._premise));
-                __builder.AddAttribute(6, "PropertyAddress", RuntimeHelpers.TypeCheck<BELMEZA.TOS.Shared.Models.Input.PropertyAddress>(this._propertyAddress));
+                __builder.AddAttribute(5, "Premise", this._premise);
+                __builder.AddAttribute(6, "PropertyAddress", this._propertyAddress);
                 __builder.CloseComponent();
                 __builder.OpenElement(7, "div");
                 __builder.AddAttribute(8, "class", "mb-3");
                 __builder.OpenElement(9, "button");
                 __builder.AddAttribute(10, "type", "button");
                 __builder.AddAttribute(11, "class", "btn btn-secondary");
-                __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(12, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, new Action(HandleBackClicked)));
+                __builder.AddAttribute(12, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, HandleBackClicked));
                 __builder.AddContent(13, "Back");
                 __builder.CloseElement();
                 // The Cancel Request button is rendered only when the selected request's
@@ -67,7 +67,7 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
                         __builder.OpenElement(15, "button");
                         __builder.AddAttribute(16, "type", "button");
                         __builder.AddAttribute(17, "class", "btn btn-primary");
-                        __builder.AddAttribute<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(18, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>((object)this, new Action(HandleCancelRequestClicked)));
+                        __builder.AddAttribute(18, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, HandleCancelRequestClicked));
                         __builder.AddAttribute(19, "style", "margin-left:6px;");
                         __builder.AddContent(20, "Cancel Request");
                         __builder.CloseElement();
@@ -78,8 +78,8 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
                 // The cancel modal is always rendered once loading ends, even when its button is
                 // hidden. _cancelRequestModal is set by that render.
                 __builder.OpenComponent<CancelRequestComponentModal>(22);
-                __builder.AddAttribute(23, "OnChangedCallback", RuntimeHelpers.TypeCheck<EventCallback<string>>(EventCallback.Factory.Create<string>(this, new Action<string>(OnModalAfterCancelled))));
-                __builder.AddComponentReferenceCapture(24, (__value) => { this._cancelRequestModal = (BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer.CancelRequestComponentModal)__value; });
+                __builder.AddAttribute(23, "OnChangedCallback", EventCallback.Factory.Create<string>(this, OnModalAfterCancelled));
+                __builder.AddComponentReferenceCapture(24, value => { this._cancelRequestModal = (CancelRequestComponentModal)value; });
                 __builder.CloseComponent();
             }
         }
@@ -96,7 +96,7 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
                 }
                 catch (Exception ex)
                 {
-                    Logger.LogError(ex, ex.Message, Array.Empty<object>());
+                    Logger.LogError(ex, ex.Message);
                     var options = new ModalOption()
                     {
                         Title = "Error",
@@ -140,7 +140,7 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
             }
             catch (Exception ex)
             {
-                Logger.LogError(ex, ex.Message, Array.Empty<object>());
+                Logger.LogError(ex, ex.Message);
                 var options = new ModalOption()
                 {
                     Title = "Error",

@@ -48,7 +48,7 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
 
         private RequestInput _updateRequestInput = new();
 
-        private Microsoft.AspNetCore.Components.Forms.InputText emailAddressInputForFocus;
+        private InputText emailAddressInputForFocus;
 
         private ConfirmDialog? dialog;
         private bool _isUpdating;
@@ -188,11 +188,11 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
             StateHasChanged();
         }
 
-        Microsoft.AspNetCore.Components.Forms.EditContext? _editContext;
+        EditContext? _editContext;
 
         protected override void OnInitialized()
         {
-            _editContext = new Microsoft.AspNetCore.Components.Forms.EditContext(_updateRequestInput);
+            _editContext = new EditContext(_updateRequestInput);
         }
 
         /// <summary>
@@ -292,7 +292,7 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
 
                     // Clears the entered email for the next use of the modal.
                     _updateRequestInput = new RequestInput();
-                    _editContext = new Microsoft.AspNetCore.Components.Forms.EditContext(_updateRequestInput);
+                    _editContext = new EditContext(_updateRequestInput);
                 }
                 else
                 {
@@ -350,7 +350,7 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
                     SearchCriteria = null,
                     Action = nameof(Constants.ActionTypes.UPDATE),
                     SessionId = ApplicationState.SessionId,
-                    PremiseId = !string.IsNullOrEmpty(ApplicationState.SelectedPremise!.premiseId) ? ApplicationState?.SelectedPremise.premiseId : string.Empty,
+                    PremiseId = !string.IsNullOrEmpty(ApplicationState.SelectedPremise!.premiseId) ? ApplicationState.SelectedPremise.premiseId : string.Empty,
                     AccountId = !string.IsNullOrEmpty(ApplicationState.SelectedPremise.accountId) ? ApplicationState.SelectedPremise.accountId : string.Empty,
                     TitleCompany = emailAddress,
                     UserId = string.Empty,
@@ -360,7 +360,7 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
                
                 await AddAudit(audit);
             }
-            catch (Exception? ex)
+            catch (Exception ex)
             {
                 Logger.LogError(ex, ex.Message);
                 throw new Exception("Error occurred while trying to log audit info");
@@ -372,7 +372,7 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
             {
                 emailData = await GetEmailData(premiseData.premiseId, premiseData.accountId);
             }
-            catch (Exception? ex)
+            catch (Exception ex)
             {
                 Logger.LogError(ex, ex.Message);
                 throw new Exception("Error occurred while trying to get customer email information");
@@ -398,7 +398,7 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
 
                 isSuccessful = true;
             }
-            catch (Exception? ex)
+            catch (Exception ex)
             {
                 Logger.LogError(ex, ex.Message);
                 throw new Exception("Error occurred while trying to update premise characteristic values");
@@ -462,7 +462,7 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
 
                     }
                 }
-                catch (Exception? ex)
+                catch (Exception ex)
                 {
                     Logger.LogError(ex, ex.Message);
                     throw new Exception("Error occurred while trying to send email");
