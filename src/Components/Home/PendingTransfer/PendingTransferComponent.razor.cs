@@ -221,25 +221,25 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
         /// </summary>
         private void HandleUpdateRequestClicked()
         {
-            string premiseMail = "";
-            string premiseCity = "";
+            string mailingAddress = "";
+            string mailingCity = "";
             // CO is the default state and is overwritten only for the person mail source, matching
             // the table.
-            string personState = "CO";
-            string premisePostal = "";
+            string mailingState = "CO";
+            string mailingPostal = "";
 
             if (_premise.pendingMailSource.ToUpper().CompareTo("PREM") == 0)
             {
-                premiseMail = _premise.pendingPremiseMail;
-                premiseCity = _premise.pendingPremiseCity;
-                premisePostal = !String.IsNullOrEmpty(_premise.pendingPremisePostal) ? _premise.pendingPremisePostal.Trim().Length == 9 ? _premise.pendingPremisePostal.Trim().Substring(0, 5) + "-" + _premise.pendingPremisePostal.Trim().Substring(5, 4) : _premise.pendingPremisePostal : string.Empty;
+                mailingAddress = _premise.pendingPremiseMail;
+                mailingCity = _premise.pendingPremiseCity;
+                mailingPostal = !String.IsNullOrEmpty(_premise.pendingPremisePostal) ? _premise.pendingPremisePostal.Trim().Length == 9 ? _premise.pendingPremisePostal.Trim().Substring(0, 5) + "-" + _premise.pendingPremisePostal.Trim().Substring(5, 4) : _premise.pendingPremisePostal : string.Empty;
             }
             else
             {
-                premiseMail = _premise.pendingPersonMail;
-                premiseCity = _premise.pendingPersonCity;
-                personState = _premise.pendingPersonState;
-                premisePostal = !String.IsNullOrEmpty(_premise.pendingPersonPostal) ? _premise.pendingPersonPostal.Trim().Length == 9 ? _premise.pendingPersonPostal.Trim().Substring(0, 5) + "-" + _premise.pendingPersonPostal.Trim().Substring(5, 4) : _premise.pendingPersonPostal : string.Empty;
+                mailingAddress = _premise.pendingPersonMail;
+                mailingCity = _premise.pendingPersonCity;
+                mailingState = _premise.pendingPersonState;
+                mailingPostal = !String.IsNullOrEmpty(_premise.pendingPersonPostal) ? _premise.pendingPersonPostal.Trim().Length == 9 ? _premise.pendingPersonPostal.Trim().Substring(0, 5) + "-" + _premise.pendingPersonPostal.Trim().Substring(5, 4) : _premise.pendingPersonPostal : string.Empty;
             }
 
             // The transfer date prefers the selected request's effectiveDate. If that is null or
@@ -248,10 +248,10 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
             {
                 TransferDate = !String.IsNullOrEmpty(ApplicationState.SelectedPendingRequest.effectiveDate) ? ApplicationState.SelectedPendingRequest.effectiveDate : _premise.pendingDate,
                 Name = _premise.pendingName,
-                MailingAddress = premiseMail,
-                MailingCity = premiseCity,
-                MailingState = personState,
-                MailingPostal = premisePostal
+                MailingAddress = mailingAddress,
+                MailingCity = mailingCity,
+                MailingState = mailingState,
+                MailingPostal = mailingPostal
             };
 
 

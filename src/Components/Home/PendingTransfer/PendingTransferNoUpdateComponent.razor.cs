@@ -172,14 +172,14 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
         /// </summary>
         protected async Task<AccountDetail> GetAccountData()
         {
-            var accessType = ApplicationState.SelectedPendingRequest.accountId;
-            var accessKey = ApplicationState.SelectedPendingRequest.premiseId;
+            var accountNumber = ApplicationState.SelectedPendingRequest.accountId;
+            var premiseId = ApplicationState.SelectedPendingRequest.premiseId;
 
             var httpClient = HttpClientFactory.CreateClient("TOSWebApi");
 
             var message = new HttpRequestMessage(HttpMethod.Get, "tosquery/account3");
-            message.Headers.Add("premId", accessKey);
-            message.Headers.Add("acctId", accessType);
+            message.Headers.Add("premId", premiseId);
+            message.Headers.Add("acctId", accountNumber);
             message.Headers.Add("sessionId", ApplicationState.SessionId);
 
             var response = await httpClient.SendAsync(message);

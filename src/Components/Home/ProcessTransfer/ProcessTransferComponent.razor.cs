@@ -296,7 +296,7 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.ProcessTransfer
             }
         }
 
-        private void OnFinalBillDeveryOptionValueChanged(string value)
+        private void OnFinalBillDeliveryOptionValueChanged(string value)
         {
             _transferOfServiceFormInput.FinalBillDeliveryOptionSelected = value;
             if (!string.IsNullOrEmpty(_transferOfServiceFormInput.FinalBillDeliveryOptionSelected))
