@@ -439,10 +439,6 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home
                 // captured.
                 if (!ApplicationState.CustomerPrivacy)
                 {                    
-                    // This dereferences AuthenticationStateData without a null check. It is filled
-                    // in OnInitializedAsync, which completes before the first render.
-                    var authState = ApplicationState.AuthenticationStateData.User;
-                    string contactNumber = authState.GetContactPhoneNumber();
                     if (_customerPrivacy != null) 
                     { 
                         _customerPrivacy.Open();
@@ -480,7 +476,6 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home
                 _isSearching = true;
 
                 AuthenticationState authState = ApplicationState.AuthenticationStateData;
-                var titleCompanyName = authState.User.GetTitleCompanyDescription();
 
                 // The limit service decides both whether to email the administrators and whether
                 // this search may run. A non-success response throws, and the catch below turns it
@@ -721,8 +716,6 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home
             httpRequestMessage.Headers.Add("sessionId", this.ApplicationState.SessionId);
 
             var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
-            
-            var _searchLimit = new SearchLimit();
 
             if (!httpResponseMessage.IsSuccessStatusCode)
             {
@@ -731,9 +724,7 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home
                 throw new Exception(errorMessage);
             }
 
-            _searchLimit = await httpResponseMessage.Content.ReadFromJsonAsync<SearchLimit>();
-            
-            return _searchLimit;
+            return await httpResponseMessage.Content.ReadFromJsonAsync<SearchLimit>();
         }
 
     
@@ -750,8 +741,6 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home
 
             var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
-            var _pendingRequest = new List<PendingRequest>();
-
             if (!httpResponseMessage.IsSuccessStatusCode)
             {
                 var errorMessage = await httpResponseMessage.Content.ReadAsStringAsync();
@@ -759,9 +748,7 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home
                 throw new Exception(errorMessage);
             }
 
-            _pendingRequest = await httpResponseMessage.Content.ReadFromJsonAsync<List<PendingRequest>>();           
-
-            return _pendingRequest;
+            return await httpResponseMessage.Content.ReadFromJsonAsync<List<PendingRequest>>();
         }
 
         protected async Task GetSearchData()
@@ -839,13 +826,9 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home
             // Amounts come back as strings and are reformatted as currency for the current
             // culture, e.g. "1234.5" becomes "$1,234.50" under en-US. Null or empty values pass
             // through unchanged, and any other non-numeric text makes decimal.Parse throw.
-            string _currentAmount = !String.IsNullOrEmpty(accountDetail.currentAmount) ? decimal.Parse(accountDetail.currentAmount).ToString("C") : accountDetail.currentAmount;
-            string _lastBillAmount = !String.IsNullOrEmpty(accountDetail.lastBillAmount) ? decimal.Parse(accountDetail.lastBillAmount).ToString("C") : accountDetail.lastBillAmount;
-            string _highestAmount = !String.IsNullOrEmpty(accountDetail.highestAmount) ? decimal.Parse(accountDetail.highestAmount).ToString("C") : accountDetail.highestAmount;
-
-            accountDetail.currentAmount = _currentAmount;
-            accountDetail.lastBillAmount = _lastBillAmount;
-            accountDetail.highestAmount = _highestAmount;
+            accountDetail.currentAmount = !String.IsNullOrEmpty(accountDetail.currentAmount) ? decimal.Parse(accountDetail.currentAmount).ToString("C") : accountDetail.currentAmount;
+            accountDetail.lastBillAmount = !String.IsNullOrEmpty(accountDetail.lastBillAmount) ? decimal.Parse(accountDetail.lastBillAmount).ToString("C") : accountDetail.lastBillAmount;
+            accountDetail.highestAmount = !String.IsNullOrEmpty(accountDetail.highestAmount) ? decimal.Parse(accountDetail.highestAmount).ToString("C") : accountDetail.highestAmount;
 
             var _acctId = searchPremiseResult.accountId;
             var _premId = searchPremiseResult.premiseId;
@@ -866,14 +849,11 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home
                 _addressLine1 = !String.IsNullOrEmpty(searchAddressResult.streetType) ? _addressLine1 + " " + searchAddressResult.streetType : _addressLine1;
                 _addressLine1 = !String.IsNullOrEmpty(searchAddressResult.building) ? _addressLine1 + " Bldg " + searchAddressResult.building : _addressLine1;
 
-                var _city = searchAddressResult.city;
-                var _postal = searchAddressResult.postal;
-
                 _propertyAddress.addressLine1 = _addressLine1;
-                _propertyAddress.city = _city;
+                _propertyAddress.city = searchAddressResult.city;
                 // Search results carry no state field; the form's State box is fixed to Colorado.
                 _propertyAddress.state = "CO";
-                _propertyAddress.postal = _postal;
+                _propertyAddress.postal = searchAddressResult.postal;
                 _propertyAddress.unit = searchAddressResult.unit; 
             }
             else
@@ -915,8 +895,6 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home
 
             var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
-            var accountDetail = new AccountDetail();
-
             if (!httpResponseMessage.IsSuccessStatusCode)
             {
                 var errorMessage = await httpResponseMessage.Content.ReadAsStringAsync();
@@ -924,9 +902,7 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home
                 throw new Exception(errorMessage);
             }
 
-            accountDetail = await httpResponseMessage.Content.ReadFromJsonAsync<AccountDetail>();
-
-            return accountDetail;
+            return await httpResponseMessage.Content.ReadFromJsonAsync<AccountDetail>();
         }
     }
 }

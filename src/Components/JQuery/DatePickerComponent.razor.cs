@@ -89,12 +89,11 @@ namespace BELMEZA.TOS.Web.RCL.Components.JQuery
         private async Task RenderDatePicker()
         {
             DateTime currentDate = DateTime.Now;
-            DateTime date = currentDate;
             string minimumBusinessDay = _applicationState.DWDBusinessDayConfiguration.Minimum;
             string maximumBusinessDay = _applicationState.DWDBusinessDayConfiguration.Maximum;
             // Any MinDate or MaxDate passed in is overwritten. MaxDate counts Maximum business
             // days on from MinDate, not from today.
-            MinDate = DateTime.Parse(Util.GetDWDDateAfterNBusinessDays(date, int.Parse(minimumBusinessDay), false));
+            MinDate = DateTime.Parse(Util.GetDWDDateAfterNBusinessDays(currentDate, int.Parse(minimumBusinessDay), false));
             MaxDate = DateTime.Parse(Util.GetDWDDateAfterNBusinessDays((DateTime)MinDate, int.Parse(maximumBusinessDay), false));
             int endYear = MaxDate.Value.Year;
             List<DateTime> dwdHolidays = new List<DateTime>();

@@ -42,6 +42,6 @@ public class IsPermittedDomainAuthorizationHandler : AuthorizationHandler<IsPerm
     private async Task<bool> DomainExists(string domain, string titleCompanyName)
     {
         HttpResponseMessage response = await _httpClientFactory.CreateClient("TOSWebApi").GetAsync("account/ispermitted");
-        return response.IsSuccessStatusCode ? true : false;
+        return response.IsSuccessStatusCode;
     }
 }

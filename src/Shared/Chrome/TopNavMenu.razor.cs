@@ -131,7 +131,7 @@ namespace BELMEZA.TOS.Web.RCL.Shared.Chrome
         {
             _navigation.NavigateTo(
                 $"{_authorizationEndpoint}?client_id={_clientId}&redirect_uri={HttpUtility.UrlEncode(redirectUri)}&response_mode=query&response_type=id_token&scope=openid&" +
-                $"nonce={Guid.NewGuid().ToString()}&state=12345&p={policyName}"
+                $"nonce={Guid.NewGuid()}&state=12345&p={policyName}"
             );
         }
 

@@ -398,7 +398,7 @@ public partial class CancelRequestComponentModal : PageComponentBase
 
         var response = await httpClient.SendAsync(httpRequestMessage);
 
-        EmailDetail emailData = new();
+        EmailDetail emailData;
 
         if (!response.IsSuccessStatusCode)
         {

@@ -346,7 +346,7 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
             request.Headers.Add("sessionId", ApplicationState.SessionId);
             var response = await httpClient.SendAsync(request);
 
-            AccountDetail accountDetail = new AccountDetail();
+            AccountDetail accountDetail;
             // A non-success status throws with the response body as its message. The caller logs
             // it and redirects to /error.
             if (!response.IsSuccessStatusCode)

@@ -183,7 +183,7 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
             message.Headers.Add("sessionId", ApplicationState.SessionId);
 
             var response = await httpClient.SendAsync(message);
-            AccountDetail account = new AccountDetail();
+            AccountDetail account;
             if (response.IsSuccessStatusCode)
             {
                 // A JSON body of null would give a null account here, and PopulateDataFields then

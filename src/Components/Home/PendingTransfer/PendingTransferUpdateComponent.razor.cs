@@ -440,11 +440,10 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
             HttpResponseMessage response = await client.SendAsync(request);
 
             // Some entities do not come back with Account and Premise Information.  An error will occur.  This is expected.
-            AccountDetail model = new AccountDetail();
+            AccountDetail model;
 
             // A failed status throws with the response body as the message, so callers get the
-            // back-end's error text. The AccountDetail created above is discarded in both
-            // outcomes.
+            // back-end's error text.
             if (!response.IsSuccessStatusCode)
             {
                 throw new Exception(await response.Content.ReadAsStringAsync());

@@ -537,7 +537,7 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.PendingTransfer
             message.Headers.Add("premId", premiseId);
             message.Headers.Add("sessionId", ApplicationState!.SessionId);
             var apiResponse = await httpClient.SendAsync(message);
-            EmailDetail? emailDetails = new();
+            EmailDetail? emailDetails;
 
             if (!apiResponse.IsSuccessStatusCode)
             {

@@ -292,7 +292,6 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.ProcessTransfer
             {
                 _transferOfServiceFormInput.FinalBillMailingAddressData = null;
                 _transferOfServiceFormInput.FinalEmailAddresses = null;
-                _transferOfServiceFormInput.FinalBillMailingAddressData = null;
             }
         }
 
@@ -572,7 +571,7 @@ namespace BELMEZA.TOS.Web.RCL.Components.Home.ProcessTransfer
             httpRequestMessage.Headers.Add("premId", premiseId);
             httpRequestMessage.Headers.Add("sessionId", ApplicationState.SessionId);
             var response = await httpClient.SendAsync(httpRequestMessage);
-            var emailData = new EmailDetail();
+            EmailDetail? emailData;
             if (!response.IsSuccessStatusCode)
             {
                 throw new Exception(await response.Content.ReadAsStringAsync());
