@@ -29,6 +29,8 @@ public class PendingTransferTests : PortalTest
     {
         await OpenPendingRow(Pending());
         Api.Fail("GET tosquery/account3");
+        // The program's router leaves the page as it navigates, before the page's last re-render.
+        Nav.LocationChanged += (_, _) => _ = DisposeComponentsAsync();
 
         Render<PendingTransferComponent>();
 
